@@ -1,4 +1,5 @@
 using System;
+using System.IO;
 using System.Windows;
 using System.Threading.Tasks;
 using BelbeTra.VendingMachines.Tagging.Core;
@@ -23,6 +24,8 @@ namespace BelbeTra.VendingMachines.Tagging.UI
         private static readonly SoundPlayer _player = new SoundPlayer(new Uri(UI.Properties.Settings.Default.BackgroundSound, UriKind.Relative));
 
         private const string CK_DesconnectionError = "Detectamos um erro fatal de comunicação com a gravadora.\r\nVerifique a conexão com a mesma e pressione OK.\r\nO software será reiniciado.";
+        private const string CK_LogFolder = "logs";
+        private const int CK_DaysToKeepLogs = 30;
         private const string CK_ErrorMultipleInstances = "Este aplicativo já está rodando em outra janela.\r\nSuas configurações não permitem rodar este aplicativo mais de uma vez.";
 
         /// <summary>
@@ -82,6 +85,22 @@ namespace BelbeTra.VendingMachines.Tagging.UI
         private static void ProcessError(Exception exception)
         {
             _logManager.Error(exception.Message, exception);
+        }
+
+        /// <summary>
+        /// Deletes the log files last written more than CK_DaysToKeepLogs days ago.
+        /// </summary>
+        private static void ClearLog()
+        {
+            var folder = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, CK_LogFolder);
+            if (!Directory.Exists(folder))
+                return;
+
+            foreach (var file in Directory.GetFiles(folder))
+            {
+                if (File.GetLastWriteTime(file) < DateTime.Now.AddDays(-CK_DaysToKeepLogs))
+                    File.Delete(file);
+            }
         }
 
         private void HandleException(Exception e)

@@ -5,6 +5,7 @@ using System.Windows.Input;
 using System.Windows.Media.Animation;
 using BelbeTra.VendingMachines.Tagging.Core;
 using BelbeTra.VendingMachines.Tagging.UI.Extensions;
+using BelbeTra.VendingMachines.Tagging.UI.Controls;
 using System.Threading;
 using System.ComponentModel;
 using BelbeTra.VendingMachines.Tagging.UI.Utils;

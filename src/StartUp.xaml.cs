@@ -8,7 +8,6 @@ using BelbeTra.VendingMachines.Tagging.Core;
 using BelbeTra.VendingMachines.Tagging.Core.Data;
 using BelbeTra.VendingMachines.Tagging.Core.Exceptions;
 using BelbeTra.VendingMachines.Tagging.Core.Utils;
-using BelbeTra.VendingMachines.Tagging.Objects.Licence;
 using BelbeTra.VendingMachines.Tagging.UI.Controls;
 using BelbeTra.VendingMachines.Tagging.UI.Utils;
 using BelbeTra.VendingMachines.Tagging.Utils;

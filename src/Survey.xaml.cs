@@ -16,8 +16,8 @@ namespace BelbeTra.VendingMachines.Tagging.UI
     {
         private static readonly ILog _logManager = LogManager.GetLogger(MethodBase.GetCurrentMethod().DeclaringType);
 
-        private Core.Survey _survey;
-        public Core.Survey SurveyInfo
+        private Tagging.Core.Survey _survey;
+        public Tagging.Core.Survey SurveyInfo
         {
             get { return _survey; }
             set { _survey = value; }
@@ -58,22 +58,22 @@ namespace BelbeTra.VendingMachines.Tagging.UI
         /// </summary>
         private void productSatisfaction_Rated(int level)
         {
-            _survey.ProductSatisfactionLevel = (Core.SatisfactionLevel)level;
+            _survey.ProductSatisfactionLevel = (Tagging.Core.SatisfactionLevel)level;
         }
 
         private void machineSatisfaction_Rated(int level)
         {
-            _survey.MachineSatisfactionLevel = (Core.SatisfactionLevel)level;
+            _survey.MachineSatisfactionLevel = (Tagging.Core.SatisfactionLevel)level;
         }
 
         private void priceSatisfaction_Rated(int level)
         {
-            _survey.PriceSatisfactionLevel = (Core.SatisfactionLevel)level;
+            _survey.PriceSatisfactionLevel = (Tagging.Core.SatisfactionLevel)level;
         }
 
         private void storeSatisfaction_Rated(int level)
         {
-            _survey.StoreSatisfactionLevel = (Core.SatisfactionLevel)level;
+            _survey.StoreSatisfactionLevel = (Tagging.Core.SatisfactionLevel)level;
         }
 
         private void txtObs_TextChanged(object sender, TextChangedEventArgs e)

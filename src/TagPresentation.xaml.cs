@@ -47,7 +47,7 @@ namespace BelbeTra.VendingMachines.Tagging.UI
             this.ProductCode = productCode;
             this.CardCode = cardCode;
 
-            btnBack.Visibility = MachineInfo.CurrentMachine.Type != Tagging.Core.MachineType.NO_FRONT_IMAGE ? Visibility.Visible : Visibility.Collapsed;
+            btnBack.Visibility = Core.MachineInfo.CurrentMachine.Type != Tagging.Core.MachineType.NO_FRONT_IMAGE ? Visibility.Visible : Visibility.Collapsed;
         }
 
         private void ReturnToStart()

@@ -19,9 +19,9 @@ namespace BelbeTra.VendingMachines.Tagging.UI
         private const double TAG_SIZE_RATIO_FOR_WIDTH = 0.44;
         private const double TAG_SIZE_RATIO_FOR_HEIGHT = 0.548;
 
-        public Core.Tag CurrentTag { get; private set; }
+        public Tagging.Core.Tag CurrentTag { get; private set; }
 
-        public TagPreview(Core.Tag currentTag)
+        public TagPreview(Tagging.Core.Tag currentTag)
             : base(CK_WaitForClose)
         {
             InitializeComponent();

@@ -125,6 +125,20 @@ namespace BelbeTra.VendingMachines.Tagging.Core
             AppendToJobs("door locked");
         }
 
+        /// <summary>
+        /// Writes the job (card, product, side, text, font and the startup parameters) to jobs.log.
+        /// </summary>
+        public void Engrave(Tag tag, bool back)
+        {
+            Interlocked.Increment(ref _engravingsStarted);
+            var text = back ? tag.TextToEngraveOnBack : tag.TextToEngraveOnFront;
+            var font = back ? tag.FontToEngraveOnBack : tag.FontToEngraveOnFront;
+            AppendToJobs(string.Join(";", tag.CardCode, tag.ProductCode, back ? "back" : "front", text.Replace("\r\n", "|"), font.Source,
+                _parameters.BezierPointsPerCurve, _parameters.EngravingPressure, _parameters.EngravingThickness, _parameters.CNCDebug));
+            Interlocked.Increment(ref _engravingsEnded);
+            Interlocked.Increment(ref _jobsExecuted);
+        }
+
         public MachineInfo GetMachineInfo()
         {
             return new MachineInfo
