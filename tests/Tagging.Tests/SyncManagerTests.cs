@@ -47,6 +47,8 @@ namespace BelbeTra.VendingMachines.Tagging.Tests
             }
 
             Assert.NotNull(BDHelper.GetProductByCode("MEDALHA"));
+            BDHelper.LoadDatabase();
+            Assert.NotNull(BDHelper.GetProductByCode("MEDALHA"));
             Assert.Empty(BDHelper.GetPendingSurveys());
             Assert.Contains(cardId.ToString(), File.ReadAllText(received));
         }
