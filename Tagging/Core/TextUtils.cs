@@ -25,9 +25,10 @@ namespace BelbeTra.VendingMachines.Tagging.Core
             out double fontSize, out double subtitleRate)
         {
             var lines = text.Split(new[] { CK_LineBreak }, StringSplitOptions.None);
-            subtitleRate = emphasizeTitle && lines.Length > 1 ? CK_SubtitleRate : 1;
-            var title = subtitleRate == 1 ? text : lines[0];
-            var body = subtitleRate == 1 ? null : string.Join(CK_LineBreak, lines, 1, lines.Length - 1);
+            var hasTitle = emphasizeTitle && lines.Length > 1;
+            subtitleRate = hasTitle ? CK_SubtitleRate : 1;
+            var title = hasTitle ? lines[0] : text;
+            var body = hasTitle ? string.Join(CK_LineBreak, lines, 1, lines.Length - 1) : null;
 
             double low = CK_MinFontSize, high = CK_MaxFontSize;
             while (high - low > CK_FontSizePrecision)
