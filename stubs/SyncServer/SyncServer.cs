@@ -20,6 +20,7 @@ namespace BelbeTra.VendingMachines.Tagging.Stubs
         private readonly HttpListener _listener = new HttpListener();
         private readonly string _catalogueFile;
         private readonly string _receivedFile;
+        private volatile bool _stopped;
 
         public SyncServer(string prefix, string catalogueFile, string receivedFile)
         {
@@ -43,7 +44,7 @@ namespace BelbeTra.VendingMachines.Tagging.Stubs
                 {
                     context = _listener.GetContext();
                 }
-                catch (Exception) when (!_listener.IsListening)
+                catch (Exception) when (_stopped)
                 {
                     return;
                 }
@@ -72,6 +73,7 @@ namespace BelbeTra.VendingMachines.Tagging.Stubs
 
         public void Dispose()
         {
+            _stopped = true;
             _listener.Close();
         }
 
