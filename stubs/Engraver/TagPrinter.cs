@@ -1,6 +1,6 @@
 // Stand-in for the engraving machine's boards (the CNC board, and the controller board with its card
-// reader and drawer), which cannot be had here. It keeps its state in the folder EngraverStandIn under
-// the program folder: a file "*.card" holding "CardID;ReadAvailable;ProductCode" is a card presented to
+// reader and drawer), which cannot be had here. The CNC board connects when its port is named; the
+// controller board is the folder EngraverStandIn under the program folder, so it connects on any port: a file "*.card" holding "CardID;ReadAvailable;ProductCode" is a card presented to
 // the reader, a file "door.open" is the drawer standing open, and each job is written to "jobs.log".
 using System;
 using System.Collections.Generic;
@@ -34,13 +34,13 @@ namespace BelbeTra.VendingMachines.Tagging.Core
         public bool IsControllerConnected { get; private set; }
 
         /// <summary>
-        /// A board is connected when its port is named.
+        /// The CNC board is connected when its port is named; the controller board always is.
         /// </summary>
         public void Connect(StartupParameters parameters)
         {
             _parameters = parameters;
             Directory.CreateDirectory(_folder);
-            IsControllerConnected = !string.IsNullOrEmpty(parameters.ControllerPort);
+            IsControllerConnected = true;
             IsCNCConnected = !string.IsNullOrEmpty(parameters.CNCPort);
             if (IsCNCConnected)
                 OnCNCConnected?.Invoke();

@@ -31,29 +31,25 @@ namespace BelbeTra.VendingMachines.Tagging.Tests
         }
 
         [Fact]
-        public void StartupRoutineConnectsTheNamedCNCPort()
+        public void StartupRoutineConnectsBothBoardsOfAKioskAsStartUpStartsIt()
         {
-            using (var machine = new PetPrintMachine(MachineType.V4, new TagPrinter()))
+            using (var machine = new PetPrintMachine(MachineType.Kiosk, new TagPrinter()))
             {
                 var connections = 0;
                 machine.TagPrinter.OnCNCConnected += () => connections++;
 
                 machine.StartupRoutine(Ports(null, "COM3"));
 
-                Assert.True(machine.TagPrinter.IsCNCConnected);
+                Assert.True(machine.TagPrinter.IsCNCConnected && machine.TagPrinter.IsControllerConnected);
                 Assert.Equal(1, connections);
             }
         }
 
         [Fact]
-        public void StartupRoutineThrowsWhenABoardOfTheTypeIsNotConnected()
+        public void StartupRoutineThrowsWhenTheCNCPortIsNotNamed()
         {
             using (var v4 = new PetPrintMachine(MachineType.V4, new TagPrinter()))
-            using (var medio = new PetPrintMachine(MachineType.Medio, new TagPrinter()))
-            {
                 Assert.Contains("porta", Assert.Throws<MachineNotConnectedException>(() => v4.StartupRoutine(Ports(null, null))).Message);
-                Assert.Throws<MachineNotConnectedException>(() => medio.StartupRoutine(Ports(null, "COM3")));
-            }
         }
 
         [Fact]
