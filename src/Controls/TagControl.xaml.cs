@@ -165,10 +165,11 @@ namespace BelbeTra.VendingMachines.Tagging.UI.Controls
 
                 if (value != string.Empty)
                 {
-                    // The cached measurement is static and shared by every TagControl, so a text
-                    // already measured by one instance reuses its font sizes even if this instance
-                    // has a different print area or font.
-                    if (value != _textEvaluatedOnLastMeasurement)
+                    // The cached measurement belongs to this TagControl and is reused only for the
+                    // same text, print area and font.
+                    if (value != _textEvaluatedOnLastMeasurement ||
+                        this.VisualPrintAreaSize != _sizeEvaluatedOnLastMeasurement ||
+                        this.FontFamily != _fontEvaluatedOnLastMeasurement)
                     {
                         TextUtils.GetRatesForText(
                            value,
@@ -181,6 +182,8 @@ namespace BelbeTra.VendingMachines.Tagging.UI.Controls
                            out _lastSubtitleRateAchieved);
 
                         _textEvaluatedOnLastMeasurement = value;
+                        _sizeEvaluatedOnLastMeasurement = this.VisualPrintAreaSize;
+                        _fontEvaluatedOnLastMeasurement = this.FontFamily;
                     }
 
 
@@ -370,8 +373,10 @@ namespace BelbeTra.VendingMachines.Tagging.UI.Controls
 
         #endregion
 
-        private static  string _textEvaluatedOnLastMeasurement;
-        private static double _lastSubtitleRateAchieved, _lastFontSizeAchieved;
+        private string _textEvaluatedOnLastMeasurement;
+        private Size _sizeEvaluatedOnLastMeasurement;
+        private FontFamily _fontEvaluatedOnLastMeasurement;
+        private double _lastSubtitleRateAchieved, _lastFontSizeAchieved;
 
 
         #region Events
