@@ -81,6 +81,15 @@ namespace BelbeTra.VendingMachines.Tagging.UI
 
             MachineInfo.CreateMachine(_connectionInfo.MachineType, new TagPrinter());
 
+            // A controller that detection did not set up uses the port and baud rate of the
+            // per-type settings.
+            if (MachineInfo.CurrentMachine.HasController && _connectionInfo.ControllerCOMPort == null)
+            {
+                _connectionInfo.ControllerCOMPort = MachineInfo.CurrentMachine.SpecificMachineSettings["ControllerComPort"];
+                _connectionInfo.ControllerBaudRate =
+                    MachineInfo.CurrentMachine.SpecificMachineSettings.SettingAs<int>("ControllerBaudRate");
+            }
+
             // For these types the counters are read from the machine, so synchronisation waits
             // until the CNC connects.
             if (_connectionInfo.MachineType == MachineType.Medio ||
@@ -235,6 +244,9 @@ namespace BelbeTra.VendingMachines.Tagging.UI
                 }
                 catch (MachineNotConnectedException ex)
                 {
+                    // The machine created in this pass holds its ports open until disposed.
+                    ((IDisposable)MachineInfo.CurrentMachine)?.Dispose();
+
                     // OK retries the whole startup; Cancel ends the loop and closes the window.
                     if (MessageBox.Show(ex.Message, CK_TitleError, MessageBoxButton.OKCancel) ==
                         MessageBoxResult.OK)

@@ -38,7 +38,7 @@ namespace BelbeTra.VendingMachines.Tagging.Tests
                 var connections = 0;
                 machine.TagPrinter.OnCNCConnected += () => connections++;
 
-                machine.StartupRoutine(Ports(null, "COM3"));
+                machine.StartupRoutine(Ports(machine.SpecificMachineSettings["ControllerComPort"], "COM3"));
 
                 Assert.True(machine.TagPrinter.IsCNCConnected && machine.TagPrinter.IsControllerConnected);
                 Assert.Equal(1, connections);
