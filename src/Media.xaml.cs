@@ -305,7 +305,8 @@ namespace BelbeTra.VendingMachines.Tagging.UI
 
         private void TimedWindow_KeyDown(object sender, System.Windows.Input.KeyEventArgs e)
         {
-            if (e.Key == Key.Enter)
+            // Enter acts like the continue button, so it does nothing while the button is hidden.
+            if (e.Key == Key.Enter && btnContinue.Visibility == Visibility.Visible)
             {
                 Continue();
             }

@@ -116,9 +116,8 @@ namespace BelbeTra.VendingMachines.Tagging.UI
 
         private void TagPreviewWindow_KeyDown(object sender, KeyEventArgs e)
         {
-            // Return bypasses btnForward, so it proceeds even when the tag is empty and Forward is
-            // disabled.
-            if (e.Key == Key.Return)
+            // Return acts like btnForward, so it does nothing while Forward is disabled.
+            if (e.Key == Key.Return && btnForward.IsEnabled)
             {
                 Forward();
             }
