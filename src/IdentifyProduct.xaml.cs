@@ -174,6 +174,7 @@ namespace BelbeTra.VendingMachines.Tagging.UI
             if (CurrentMachine.AutoIdentifyProduct)
             {
                 CurrentMachine.TagPrinter.TurnProductReaderOff();
+                CurrentMachine.TagPrinter.OnProductReceived -= OnProductReceived;
             }
             // Passing -1 for both due time and period disables the timer.
             _tmrCheckCard.Change(-1, -1);
@@ -236,15 +237,17 @@ namespace BelbeTra.VendingMachines.Tagging.UI
             if (_currentCard != null)
             {
                 CardInfo currCard = null;
+                var pendingCard = _currentCard;
 
-                lock (_currentCard)
+                lock (pendingCard)
                 {
                    // Works on a copy so the reader can deliver a new card while this one is
                    // processed.
-                   currCard = _currentCard.Clone();
+                   currCard = pendingCard.Clone();
                 }
 
-                _currentCard = null;
+                // Cleared only if the reader has not delivered a newer card meanwhile.
+                Interlocked.CompareExchange(ref _currentCard, null, pendingCard);
 
                 // Ignores a repeat read of the same card so it is not debited twice.
                 if (currCard.CardID != _lastCardCode)
@@ -259,7 +262,12 @@ namespace BelbeTra.VendingMachines.Tagging.UI
 
                         Dispatcher.BeginInvoke(new Action(() =>
                         {
-                            ShowTag(currCard.CardID, currCard.Product);
+                            // This hidden window can no longer wait for a card, so a rolled-back
+                            // presentation closes it, as going back does on the selector.
+                            if (!ShowTag(currCard.CardID, currCard.Product))
+                            {
+                                Close();
+                            }
                         }));
                     }
                     else
@@ -268,9 +276,12 @@ namespace BelbeTra.VendingMachines.Tagging.UI
                         {
                             StopAll();
                             new MsgBox("Este cartão não pode mais ser utilizado para gravação de plaquinhas.").Show();
-                            // Blocks the UI thread for 5 seconds while the message is shown, then
-                            // returns to start.
-                            System.Threading.Thread.Sleep(5000);
+                        }));
+                        // The message is shown for 5 seconds while this polling thread waits, then
+                        // the window returns to start.
+                        System.Threading.Thread.Sleep(5000);
+                        Dispatcher.BeginInvoke(new Action(() =>
+                        {
                             MsgBox.CloseCurrent();
                             ReturnToStart();
                         }));
@@ -347,12 +358,12 @@ namespace BelbeTra.VendingMachines.Tagging.UI
         {
             try 
             {
-                // The error panel only appears when both the controller and the CNC controller are
-                // expected but neither is connected.
-                if (this.CurrentMachine.HasController 
-                    && !this.CurrentMachine.TagPrinter.IsControllerConnected
-                    && this.CurrentMachine.HasCNCController
-                    && !this.CurrentMachine.TagPrinter.IsCNCConnected)
+                // The error panel appears when the controller or the CNC controller is expected but
+                // not connected.
+                if ((this.CurrentMachine.HasController 
+                    && !this.CurrentMachine.TagPrinter.IsControllerConnected)
+                    || (this.CurrentMachine.HasCNCController
+                    && !this.CurrentMachine.TagPrinter.IsCNCConnected))
                 {
                     ShowError();
                 }
