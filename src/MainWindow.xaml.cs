@@ -123,12 +123,14 @@ namespace BelbeTra.VendingMachines.Tagging.UI
 
             {
                 // ShowDialog blocks until the whole product flow returns. If it throws
-                // Win32Exception, Show is skipped, but TimedOut is still read below.
+                // Win32Exception, the error is logged and this window shown again.
                 _nextWindow.ShowDialog();
                 this.Show();
             }
-            catch (Win32Exception)
+            catch (Win32Exception ex)
             {
+                _logManager.Error(CK_ErrorLoadingIdentifyProduct, ex);
+                this.Show();
             }
 
             var TimedOut = _nextWindow.TimedOut;
