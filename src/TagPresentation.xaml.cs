@@ -22,8 +22,8 @@ namespace BelbeTra.VendingMachines.Tagging.UI
 
         private ProductTag _currentTag = null;
 
-        private const string CK_DoubleSidedObs = "Sua tag só permite a gravação no verso da placa.";
-        private const string CK_NonDoubleSidedObs = "Sua tag permite a gravação da frente e do verso da placa.";
+        private const string CK_NonDoubleSidedObs = "Sua tag só permite a gravação no verso da placa.";
+        private const string CK_DoubleSidedObs = "Sua tag permite a gravação da frente e do verso da placa.";
         private const string CK_ProductNotFoundError = "Error loading product code {0} presentation...";
         private const string CK_ProductNotFoundMessage = "Produto não encontrado!";
         private const int CK_WaitForClose = 60;
@@ -72,9 +72,9 @@ namespace BelbeTra.VendingMachines.Tagging.UI
             _currentTag.CardCode = CardCode;
 
             if (!_currentTag.DoubleSided)
-                tbObs.Text = CK_DoubleSidedObs;
-            else
                 tbObs.Text = CK_NonDoubleSidedObs;
+            else
+                tbObs.Text = CK_DoubleSidedObs;
 
             // Front and back get one shared size, model, print area and physical size, so both
             // previews always render at the same scale.
