@@ -98,9 +98,8 @@ namespace BelbeTra.VendingMachines.Tagging.UI
                 AffirmativeButtonText = "OK"
             };
             // The returned task is not awaited, so the handler returns at once and the dialog
-            // stays open until OK is pressed. The cast requires BaseWindow to derive from
-            // MetroWindow.
-            DialogManager.ShowMessageAsync((MetroWindow)this, CK_Sobre, message, style, settings);
+            // stays open until OK is pressed. This requires BaseWindow to derive from MetroWindow.
+            DialogManager.ShowMessageAsync(this, CK_Sobre, message, style, settings);
         }
 
         /// <summary>
@@ -115,7 +114,7 @@ namespace BelbeTra.VendingMachines.Tagging.UI
             {
                 AffirmativeButtonText = "OK"
             };
-            DialogManager.ShowMessageAsync((MetroWindow)this, CK_Sobre, message, style, settings);
+            DialogManager.ShowMessageAsync(this, CK_Sobre, message, style, settings);
         }
 
         /// <summary>
@@ -140,7 +139,7 @@ namespace BelbeTra.VendingMachines.Tagging.UI
             {
                 AffirmativeButtonText = "OK"
             };
-            DialogManager.ShowMessageAsync((MetroWindow)this, CK_Sobre, message, style, settings);
+            DialogManager.ShowMessageAsync(this, CK_Sobre, message, style, settings);
         }
 
         /// <summary>
@@ -155,7 +154,7 @@ namespace BelbeTra.VendingMachines.Tagging.UI
             {
                 AffirmativeButtonText = "OK"
             };
-            DialogManager.ShowMessageAsync((MetroWindow)this, CK_Sobre, message, style, settings);
+            DialogManager.ShowMessageAsync(this, CK_Sobre, message, style, settings);
         }
 
         /// <summary>
@@ -170,7 +169,7 @@ namespace BelbeTra.VendingMachines.Tagging.UI
             {
                 AffirmativeButtonText = "OK"
             };
-            DialogManager.ShowMessageAsync((MetroWindow)this, CK_Sobre, message, style, settings);
+            DialogManager.ShowMessageAsync(this, CK_Sobre, message, style, settings);
         }
 
         /// <summary>
@@ -185,7 +184,7 @@ namespace BelbeTra.VendingMachines.Tagging.UI
             {
                 AffirmativeButtonText = "OK"
             };
-            DialogManager.ShowMessageAsync((MetroWindow)this, CK_Sobre, message, style, settings);
+            DialogManager.ShowMessageAsync(this, CK_Sobre, message, style, settings);
         }
 
         private void soundEnabled_Checked(object sender, RoutedEventArgs e)

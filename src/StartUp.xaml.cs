@@ -238,14 +238,14 @@ namespace BelbeTra.VendingMachines.Tagging.UI
                         txtInstructions.Visibility = Visibility.Visible;
                     });
 
-                    ((IDisposable)MachineInfo.CurrentMachine)?.Dispose();
+                    MachineInfo.CurrentMachine?.Dispose();
 
                     Thread.Sleep(2500);
                 }
                 catch (MachineNotConnectedException ex)
                 {
                     // The machine created in this pass holds its ports open until disposed.
-                    ((IDisposable)MachineInfo.CurrentMachine)?.Dispose();
+                    MachineInfo.CurrentMachine?.Dispose();
 
                     // OK retries the whole startup; Cancel ends the loop and closes the window.
                     if (MessageBox.Show(ex.Message, CK_TitleError, MessageBoxButton.OKCancel) ==

@@ -121,8 +121,6 @@ namespace BelbeTra.VendingMachines.Tagging.UI.Controls
             set
             {
                 this.textOnTagBody.FontFamily = this.textOnTagTitle.FontFamily = value;
-
-                this.textOnTagTitle.FontFamily = value;
             }
         }
 
@@ -132,7 +130,7 @@ namespace BelbeTra.VendingMachines.Tagging.UI.Controls
             set
             {
                 this.textOnTagTitle.FontSize = value;
-                this.textOnTagBody.FontSize = value * 1;
+                this.textOnTagBody.FontSize = value;
             }
         }
 
