@@ -129,8 +129,8 @@ namespace BelbeTra.VendingMachines.Tagging.UI
             var processes = new System.Collections.Generic.List<Process>(Process.GetProcesses());
             // The current process is in this list too, so a count of one means no other instance
             // is running.
-            var otherProcProl = processes.FindAll(p => p.ProcessName == Process.GetCurrentProcess().ProcessName);
-            if (otherProcProl.Count <= 1)
+            var sameNameProcesses = processes.FindAll(p => p.ProcessName == Process.GetCurrentProcess().ProcessName);
+            if (sameNameProcesses.Count <= 1)
             {
                 return false;
             }

@@ -87,18 +87,18 @@ namespace BelbeTra.VendingMachines.Tagging.UI
 
         private void WaitForProducts()
         {
-            bool HasNoProducts = false;
+            bool hadNoProducts = false;
             // Polls every 200 ms until any product exists. If the catalogue was empty at startup
             // and a sync is running, it also waits for that sync to finish, so the first touch
             // does not meet a partly loaded catalogue. If products already existed, it never waits
             // on a sync.
             while (BelbeTra.VendingMachines.Tagging.Core.Data.BDHelper.HasNoProducts())
             {
-                HasNoProducts = true;
+                hadNoProducts = true;
                 System.Threading.Thread.Sleep(200);
             }
 
-            if(HasNoProducts && SyncManager.CurrentSyncManager != null && SyncManager.CurrentSyncManager.Syncing)
+            if(hadNoProducts && SyncManager.CurrentSyncManager != null && SyncManager.CurrentSyncManager.Syncing)
             {
                 while (SyncManager.CurrentSyncManager != null && SyncManager.CurrentSyncManager.Syncing)
                     System.Threading.Thread.Sleep(100);
@@ -133,7 +133,7 @@ namespace BelbeTra.VendingMachines.Tagging.UI
                 this.Show();
             }
 
-            var TimedOut = _nextWindow.TimedOut;
+            var timedOut = _nextWindow.TimedOut;
             _nextWindow = null; //clean up...
 
             // Forces the released window tree to be collected before the welcome screen is reused.
@@ -142,7 +142,7 @@ namespace BelbeTra.VendingMachines.Tagging.UI
 
             // After a timeout the kiosk stays on this screen and restarts the video. Any other
             // return closes the main window.
-            if (TimedOut)
+            if (timedOut)
                 Reload();
             else
                 this.Close();

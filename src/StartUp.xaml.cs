@@ -66,7 +66,7 @@ namespace BelbeTra.VendingMachines.Tagging.UI
 
         private void StartUpMachine()
         {
-            var _connectionInfo = new MachineInfo.MachineConnectionInfo
+            var connectionInfo = new MachineInfo.MachineConnectionInfo
             {
                 MachineType = (MachineType)Properties.Settings.Default.MachineType,
                 CNCCOMPort = Properties.Settings.Default.CNCComPort,
@@ -76,25 +76,25 @@ namespace BelbeTra.VendingMachines.Tagging.UI
             // Pequeno never goes through detection. For it, or when auto-detect is off, the
             // configured ports are used as they are.
             if (Properties.Settings.Default.AutoDetectCOMPorts &&
-                _connectionInfo.MachineType != MachineType.Pequeno)
-                DetectMachine(ref _connectionInfo);
+                connectionInfo.MachineType != MachineType.Pequeno)
+                DetectMachine(ref connectionInfo);
 
-            MachineInfo.CreateMachine(_connectionInfo.MachineType, new TagPrinter());
+            MachineInfo.CreateMachine(connectionInfo.MachineType, new TagPrinter());
 
             // A controller that detection did not set up uses the port and baud rate of the
             // per-type settings.
-            if (MachineInfo.CurrentMachine.HasController && _connectionInfo.ControllerCOMPort == null)
+            if (MachineInfo.CurrentMachine.HasController && connectionInfo.ControllerCOMPort == null)
             {
-                _connectionInfo.ControllerCOMPort = MachineInfo.CurrentMachine.SpecificMachineSettings["ControllerComPort"];
-                _connectionInfo.ControllerBaudRate =
+                connectionInfo.ControllerCOMPort = MachineInfo.CurrentMachine.SpecificMachineSettings["ControllerComPort"];
+                connectionInfo.ControllerBaudRate =
                     MachineInfo.CurrentMachine.SpecificMachineSettings.SettingAs<int>("ControllerBaudRate");
             }
 
             // For these types the counters are read from the machine, so synchronisation waits
             // until the CNC connects.
-            if (_connectionInfo.MachineType == MachineType.Medio ||
-                _connectionInfo.MachineType == MachineType.MedioPlus ||
-                _connectionInfo.MachineType == MachineType.V4)
+            if (connectionInfo.MachineType == MachineType.Medio ||
+                connectionInfo.MachineType == MachineType.MedioPlus ||
+                connectionInfo.MachineType == MachineType.V4)
             {
                 SyncManager.Create();
                 MachineInfo.CurrentMachine.TagPrinter.OnCNCConnected += () =>
@@ -110,7 +110,7 @@ namespace BelbeTra.VendingMachines.Tagging.UI
                     }
                 };
             }
-            else if (_connectionInfo.MachineType == MachineType.Pequeno)
+            else if (connectionInfo.MachineType == MachineType.Pequeno)
             {
                 SyncManager.Create();
                 SyncManager.CurrentSyncManager.Run(new ObjectsMachineInfo
@@ -130,10 +130,10 @@ namespace BelbeTra.VendingMachines.Tagging.UI
             // any connection the routine makes.
             MachineInfo.CurrentMachine.StartupRoutine(
                 new StartupParameters(
-                    _connectionInfo.ControllerCOMPort,
-                    _connectionInfo.ControllerBaudRate,
-                    _connectionInfo.CNCCOMPort,
-                    _connectionInfo.CNCBaudRate,
+                    connectionInfo.ControllerCOMPort,
+                    connectionInfo.ControllerBaudRate,
+                    connectionInfo.CNCCOMPort,
+                    connectionInfo.CNCBaudRate,
                     Properties.Settings.Default.BezierPointsPerCurve,
                     Properties.Settings.Default.EngravingPressure,
                     Properties.Settings.Default.EngravingThickness,
@@ -180,9 +180,9 @@ namespace BelbeTra.VendingMachines.Tagging.UI
                 currentConnectionInfo.ControllerBaudRate =
                     settings.Settings.SettingAs<int>("ControllerBaudRate");
 
-                var (port2, baudRate2) = ChipDetectionUtils.DetectControllerPort(CK_BaudRates_For_Controller);
-                currentConnectionInfo.ControllerCOMPort = port2 ?? currentConnectionInfo.ControllerCOMPort;
-                currentConnectionInfo.ControllerBaudRate = baudRate2 ?? currentConnectionInfo.ControllerBaudRate;
+                var (controllerPort, controllerBaudRate) = ChipDetectionUtils.DetectControllerPort(CK_BaudRates_For_Controller);
+                currentConnectionInfo.ControllerCOMPort = controllerPort ?? currentConnectionInfo.ControllerCOMPort;
+                currentConnectionInfo.ControllerBaudRate = controllerBaudRate ?? currentConnectionInfo.ControllerBaudRate;
             }
         }
 
